@@ -57,10 +57,11 @@ namespace SharedUpgrades.Tests
         [Fact]
         public void HostSharesAnUpgradeWithEveryPlayerWhoLacksIt()
         {
-            NetworkServer.active = true;
+            NetworkServer.active = false;
             var buyer = Player("Alice");
-            var lacking = Player("Bruno");
-            var holding = Player("Carla", PlayerUpgrade.Armor);
+            Player("Bruno");
+            Player("Carla", PlayerUpgrade.Armor);
+            NetworkServer.active = true;
 
             buyer.ServerSetUpgrade(PlayerUpgrade.Armor);
 
