@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using Mirror;
-using SharedUpgrades;
 using Xunit;
 
 namespace SharedUpgrades.Tests
