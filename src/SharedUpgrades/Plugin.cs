@@ -30,7 +30,7 @@ namespace SharedUpgrades
         {
             Log = Logger;
 
-            // 1. DESCUBRIMIENTO MEJORADO: Buscar en TODOS los ensamblados
+            // Buscar en todos los ensamblados
             Type puType = AccessTools.TypeByName("PlayerUpgrades");
             if (puType == null)
             {
@@ -65,12 +65,12 @@ namespace SharedUpgrades
                 return;
             }
 
-            // 2. Identificar métodos del juego
+            // Identificar métodos del juego
             ServerSetUpgradeMethod = AccessTools.Method(PlayerUpgradesType, "ServerSetUpgrade");
             HasUpgradeMethod = AccessTools.Method(PlayerUpgradesType, "HasUpgrade");
             CmdAddUpgradeMethod = AccessTools.Method(PlayerUpgradesType, "CmdAddUpgrade");
 
-            // 3. Aplicar Parches
+            // Aplicar parches
             if (ServerSetUpgradeMethod != null)
             {
                 // Harmony binds __instance and __args by parameter name, and patch methods must be
@@ -89,7 +89,7 @@ namespace SharedUpgrades
             Log.LogInfo("Mod SharedUpgrades cargado correctamente.");
         }
 
-        // --- PARCHE 1: SINCRONIZACIÓN EN EL HOST (SERVIDOR) ---
+        // Sincronización en el host (servidor)
         public static void ServerSetUpgrade_Postfix(UnityEngine.Object __instance, object[] __args)
         {
             // Only the host shares an upgrade, and the flag skips the nested calls this method
@@ -126,7 +126,7 @@ namespace SharedUpgrades
             }
         }
 
-        // --- PARCHE 2: SINCRONIZACIÓN INVERSA EN EL CLIENTE ---
+        // Sincronización inversa en el cliente
         public static void DeserializeSyncVars_Postfix(UnityEngine.Object __instance)
         {
             // The host already shares upgrades in the server patch, so only clients go on from
