@@ -31,20 +31,20 @@ namespace SharedUpgrades
             Log = Logger;
 
             // Buscar en todos los ensamblados
-            Type puType = AccessTools.TypeByName("PlayerUpgrades");
-            if (puType == null)
+            Type upgradesType = AccessTools.TypeByName("PlayerUpgrades");
+            if (upgradesType == null)
             {
                 // Fallback search by simple type name across every loaded assembly. GetTypes can
                 // throw for an assembly that fails to load, so that assembly counts as having no
                 // types.
-                puType = AppDomain.CurrentDomain.GetAssemblies()
+                upgradesType = AppDomain.CurrentDomain.GetAssemblies()
                     .SelectMany(a => {
                         try { return a.GetTypes(); }
                         catch { return Type.EmptyTypes; }
                     })
                     .FirstOrDefault(t => t.Name == "PlayerUpgrades");
             }
-            PlayerUpgradesType = puType;
+            PlayerUpgradesType = upgradesType;
 
             Type upgradeEnumType = AccessTools.TypeByName("PlayerUpgrade");
             if (upgradeEnumType == null)
